@@ -34,6 +34,7 @@ namespace DRAVEVIO.Robotics.Tpu.Shell
             if (string.IsNullOrEmpty(_rootFolder))
             {
                 _rootFolder = Environment.GetEnvironmentVariable(_rootEnvironmentVariableName, EnvironmentVariableTarget.User);
+                if (string.IsNullOrEmpty(_rootFolder)) _rootFolder = Environment.GetEnvironmentVariable(_rootEnvironmentVariableName);
                 if (string.IsNullOrEmpty(_rootFolder))
                 {
                     Environment.SetEnvironmentVariable(_rootEnvironmentVariableName, "C:\\M10", EnvironmentVariableTarget.User);

@@ -27,7 +27,7 @@ namespace DRAVEVIO.Robotics.Tpu.Common
             }
         }
         /// <summary>
-        /// Resolves the root folder in order machine variable, user variable, then a per-user
+        /// Resolves the root folder in order machine variable, user variable, process variable, then a per-user
         /// fallback. Runs on every first read of Settings, so the root is fixed for the process
         /// lifetime.
         /// </summary>
@@ -37,6 +37,7 @@ namespace DRAVEVIO.Robotics.Tpu.Common
             if (string.IsNullOrEmpty(_rootFolder))
             {
                 _rootFolder = Environment.GetEnvironmentVariable(_rootEnvironmentVariableName, EnvironmentVariableTarget.User);
+                if (string.IsNullOrEmpty(_rootFolder)) _rootFolder = Environment.GetEnvironmentVariable(_rootEnvironmentVariableName);
                 if (string.IsNullOrEmpty(_rootFolder))
                 {
                     // When neither scope defines the root, the fallback is persisted at user scope
