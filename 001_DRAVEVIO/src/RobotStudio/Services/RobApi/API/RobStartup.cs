@@ -723,7 +723,8 @@ namespace RobotStudio.Services.RobApi.API
         {
             IRC5,
             Modular,
-            unknown
+            unknown,
+            VC = Modular
         }
     }
 }

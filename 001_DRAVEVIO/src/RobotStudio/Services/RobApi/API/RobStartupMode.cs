@@ -7,6 +7,7 @@ namespace RobotStudio.Services.RobApi.API
     {
         Unknown,
         System,
-        Installer
+        Installer,
+        InstallerSystem = Installer
     }
 }
