@@ -4,7 +4,7 @@ using System.IO.Pipes;
 using System.Text.Json;
 using System.Collections.Concurrent;
 using System.Threading.Tasks;
-using DRAVEVIO.Robotics.Tpu.Shell.Installer.Logging.Core;
+using DRAVEVIO.Robotics.Tpu.Logging.Core;
 
 namespace DRAVEVIO.Robotics.Tpu.Shell.Installer.Message
 {
@@ -94,7 +94,8 @@ namespace DRAVEVIO.Robotics.Tpu.Shell.Installer.Message
                     }
                 }
                 // Waits until the shell has read everything written before the pipe is disposed.
-                _pipeClient.WaitForPipeDrain();
+                // Elsewhere the pipe is a socket, which delivers what was written before it closes.
+                if (OperatingSystem.IsWindows()) _pipeClient.WaitForPipeDrain();
                 Cleanup();
             });
         }
