@@ -12,7 +12,7 @@ namespace DRAVEVIO.Robotics.Tpu.Tests
             PlatformSettings settings = SettingsManager.Settings;
             Assert.Equal(TestEnvironment.Root, settings.RootFolder);
             Assert.Equal("UpdateShellTestPipe", settings.PipeName);
-            Assert.Equal(Path.Combine(TestEnvironment.Root, "History"), settings.HistoryFolderFull);
+            Assert.Equal(Path.Combine(TestEnvironment.Root, "Apps/Tpu.WinShell/DRAVEVIO.Robotics.Tpu.Shell.WinShell"), settings.WinShellPathFull);
 
             settings.Language = "de-DE";
             Assert.True(SettingsManager.SaveSettings());

@@ -20,7 +20,7 @@ namespace DRAVEVIO.Robotics.Tpu.Shell.Installer
     {
         public static async Task<int> Main(string[] args)
         {
-            using var logger = new SerilogLogger(SerilogUtil.CreateLogConfiguration("Installer", AppContext.BaseDirectory, false));
+            using var logger = new SerilogLogger(SerilogUtil.CreateLogConfiguration("Installer", AppContext.BaseDirectory, DeviceHelper.IsRunOnTpu));
             Log.Logger = logger;
             var messages = new PipeMessageService(SettingsManager.Settings.PipeName);
             int exitCode = 1;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
@@ -7,7 +8,7 @@ namespace RobotStudio.Services.RobApi.Transport.FileTransfer
     /// Reads files from the controller. Paths are relative to its file service, e.g.
     /// "products/FlexPendant".
     /// </summary>
-    public interface IRobFileTransfer
+    public interface IRobFileTransfer : IDisposable
     {
         /// <summary>
         /// The files and folders directly in a controller folder.

@@ -44,6 +44,11 @@ namespace RobotStudio.Services.RobApi.Transport.FileTransfer
             await response.Content.CopyToAsync(file).ConfigureAwait(false);
         }
 
+        public void Dispose()
+        {
+            _client.Dispose();
+        }
+
         private static string FileServicePath(string remotePath)
         {
             return "fileservice/" + string.Join("/", remotePath.Split('/', '\\', StringSplitOptions.RemoveEmptyEntries).Select(Uri.EscapeDataString));
