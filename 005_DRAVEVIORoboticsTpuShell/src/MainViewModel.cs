@@ -1354,7 +1354,7 @@ public class MainViewModel : ObservableObject, IDisposable
 				// set. With controller updates disabled, the UpdateManager receives a null file
 				// transfer.
 				CreateRwsClient();
-				RobStartup.IPAddress = "192.168.125.1";
+				RobStartup.IPAddress = new Uri(_s.RwsAddress).Host;
 			}
 			_updateManager = new UpdateManager(_filetransfer, Log.Logger);
 			_updateManager.Init();
@@ -1780,7 +1780,7 @@ public class MainViewModel : ObservableObject, IDisposable
 				return false;
 			}
 			Log.Information("Synchronizing language");
-			string language = await RobStartup.GetControllerLanguage(updateCache: true).ConfigureAwait(continueOnCapturedContext: false);
+			string language = await RobStartup.GetControllerLanguage(throwOnError: true).ConfigureAwait(continueOnCapturedContext: false);
 			CultureInfo controllerCulture;
 			if (string.IsNullOrEmpty(language))
 			{

@@ -277,7 +277,7 @@ namespace DRAVEVIO.Robotics.Tpu.Shell.UpdateShell
             Debug.WriteLine("USB removed event triggered");
 
             if (!MainViewModel.Instance.CheckingForUpdates)
-                await MainViewModel.Instance.GetUpdates(presetEnable: false).ConfigureAwait(false);
+                await MainViewModel.Instance.GetUpdates(usbOnly: false).ConfigureAwait(false);
         }
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace DRAVEVIO.Robotics.Tpu.Shell.UpdateShell
             InitializeComponent();
 
             // Setting Source before the core is ready starts WebView2 initialization implicitly.
-            webView.Source = new Uri("http://192.168.125.1:8080");
+            webView.Source = new Uri($"http://{new Uri(SettingsManager.Settings.RwsAddress).Host}:8080");
 
             this.Unloaded += RwInstaller_Unloaded;
             // CoreWebView2 is null until initialization completes, so profile settings and

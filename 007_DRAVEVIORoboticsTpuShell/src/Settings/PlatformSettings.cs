@@ -16,6 +16,8 @@ namespace DRAVEVIO.Robotics.Tpu.Shell.Settings
         ReplaceRequest,
         CreateRequest,
         Prepared,
+        ReconfigureRequired,
+        CheckIfShouldBeRunAfterUpdateIfAvailable,
     }
 }
 
@@ -88,13 +90,15 @@ namespace DRAVEVIO.Robotics.Tpu.Shell
             }
             set
             {
-                // Only the three request states are written; assigning None, Init or Prepared is
-                // silently ignored, so those can only appear through the registry itself.
+                // Only the three request states and ReconfigureRequired are written; assigning
+                // any other state is silently ignored, so those can only appear through the
+                // registry itself.
                 switch (value)
                 {
                     case FallbackBaselineState.TransferRequest:
                     case FallbackBaselineState.ReplaceRequest:
                     case FallbackBaselineState.CreateRequest:
+                    case FallbackBaselineState.ReconfigureRequired:
                         string fbs = value.ToString();
                         SettingsRegistryHelper.SetRegistryValue(SettingsRegistryHelper.StorageSection.Common, nameof(FallbackBaselineState), fbs);
                         // Flushed right after writing so the request state is committed to the
