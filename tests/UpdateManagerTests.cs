@@ -46,7 +46,8 @@ namespace DRAVEVIO.Robotics.Tpu.Tests
 
         private Task Install(UpdateManager manager, params UpdateInfo[] updates)
         {
-            return manager.InstallUpdates(updates.ToList(), p => { _progress.Add(p.Message); return Task.CompletedTask; }, _shutdowns.Add, new CancellationTokenSource());
+            // Without a cancellation source, as the shell installs an OS image.
+            return manager.InstallUpdates(updates.ToList(), p => { _progress.Add(p.Message); return Task.CompletedTask; }, _shutdowns.Add, null);
         }
 
         private static UpdateInfo ScriptUpdate(string id, int exitCode) => new UpdateInfo

@@ -174,14 +174,15 @@ namespace DRAVEVIO.Robotics.Tpu.Shell.Update
         }
 
         /// <summary>
-        /// Installs the updates in order until cancelled. The pendant's own components are copied
-        /// into their folders; the installer program carries out the rest. When the UpdateShell
-        /// was replaced, shutdown(0) lets the new version start.
+        /// Installs the updates in order until cancelled (an OS image's install comes without a
+        /// cancellation source). The pendant's own components are copied into their folders; the
+        /// installer program carries out the rest. When the UpdateShell was replaced, shutdown(0)
+        /// lets the new version start.
         /// </summary>
         public async Task InstallUpdates(List<UpdateInfo> updates, Func<UpdateProgress, Task> progress, Action<int> shutdown, CancellationTokenSource cancellation)
         {
             bool updateShellReplaced = false;
-            for (int i = 0; i < updates.Count && !cancellation.IsCancellationRequested; i++)
+            for (int i = 0; i < updates.Count && cancellation?.IsCancellationRequested != true; i++)
             {
                 UpdateInfo update = updates[i];
                 uint percent = (uint)(100 * i / updates.Count);
@@ -217,7 +218,7 @@ namespace DRAVEVIO.Robotics.Tpu.Shell.Update
                 await progress(new UpdateProgress($"{update} installed", (uint)(100 * (i + 1) / updates.Count), false, update)).ConfigureAwait(false);
             }
 
-            if (cancellation.IsCancellationRequested)
+            if (cancellation?.IsCancellationRequested == true)
                 _logger.Information("Installing updates cancelled");
             if (updateShellReplaced)
                 shutdown(0);
