@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -106,7 +107,7 @@ namespace DRAVEVIO.Robotics.Tpu.Tests
         }
 
         [Fact]
-        public async Task AnUpdateShellIsCopiedInKeepingThePreviousWhichRevertBringsBack()
+        public async Task AnUpdateShellIsReplacedWhileRunningKeepingThePreviousWhichRevertBringsBack()
         {
             using UpdateManager manager = CreateManager(null);
             string folder = SettingsManager.Settings.UpdateShellFolderFull;
@@ -114,21 +115,35 @@ namespace DRAVEVIO.Robotics.Tpu.Tests
             {
                 string source = TestEnvironment.NewFolder();
                 File.WriteAllText(Path.Combine(source, "shell.dll"), $"v{major}");
+                File.Copy("/bin/sleep", Path.Combine(source, "sleep"));
                 return new UpdateInfo { Id = "TPU.UpdateShell", DisplayName = "UpdateShell", Version = new Version(major, 0), UpdateType = UpdateType.UpdateShell, Path = source };
             }
 
-            Assert.False(manager.RevertToPrevUpdateShell());
-            await Install(manager, ShellUpdate(1));
-            await Install(manager, ShellUpdate(2));
-            Assert.Equal("v2", File.ReadAllText(Path.Combine(folder, "shell.dll")));
-            Assert.Equal("v1", File.ReadAllText(Path.Combine(folder + ".Previous", "shell.dll")));
-            Assert.Equal(new[] { 0, 0 }, _shutdowns);
-            Assert.Equal(new Version(2, 0), manager.GetInstalledVersion("TPU.UpdateShell"));
+            // A program running from the folder, as the shell itself: its files can be moved, not written over.
+            var running = new List<Process>();
+            void StartFromFolder() => running.Add(Process.Start(Path.Combine(folder, "sleep"), "60"));
+            try
+            {
+                Assert.False(manager.RevertToPrevUpdateShell());
+                await Install(manager, ShellUpdate(1));
+                StartFromFolder();
+                await Install(manager, ShellUpdate(2));
+                Assert.Equal("v2", File.ReadAllText(Path.Combine(folder, "shell.dll")));
+                Assert.Equal("v1", File.ReadAllText(Path.Combine(folder + ".Previous", "shell.dll")));
+                Assert.Equal(new[] { 0, 0 }, _shutdowns);
+                Assert.Equal(new Version(2, 0), manager.GetInstalledVersion("TPU.UpdateShell"));
 
-            Assert.True(manager.RevertToPrevUpdateShell());
-            Assert.Equal("v1", File.ReadAllText(Path.Combine(folder, "shell.dll")));
-            Assert.Equal(new Version(1, 0), manager.GetInstalledVersion("TPU.UpdateShell"));
-            Assert.False(manager.RevertToPrevUpdateShell());
+                StartFromFolder();
+                Assert.True(manager.RevertToPrevUpdateShell());
+                Assert.Equal("v1", File.ReadAllText(Path.Combine(folder, "shell.dll")));
+                Assert.False(Directory.Exists(folder + ".Previous"));
+                Assert.Equal(new Version(1, 0), manager.GetInstalledVersion("TPU.UpdateShell"));
+                Assert.False(manager.RevertToPrevUpdateShell());
+            }
+            finally
+            {
+                running.ForEach(p => p.Kill());
+            }
         }
 
         [Fact]

@@ -26,6 +26,7 @@ namespace DRAVEVIO.Robotics.Tpu.Shell.Update
     {
         private const string _fpAppId = "DRAVEVIORobotics.FlexPendant";
         private const string _previousSuffix = ".Previous";
+        private const string _removedSuffix = ".Removed";
         private readonly PlatformSettings _s = SettingsManager.Settings;
         private readonly ILogger _logger;
         private UpdateHistory _history = new UpdateHistory();
@@ -233,18 +234,18 @@ namespace DRAVEVIO.Robotics.Tpu.Shell.Update
         };
 
         /// <summary>
-        /// Copies the update into the component's folder, keeping what it replaces as the previous
-        /// version. A failed copy puts the previous back; when that fails too, the component is
-        /// broken and the shell cannot go on.
+        /// Moves the component's present files to the previous version's folder (they may be running,
+        /// so they are not written over) and copies the update in. A failed copy puts the previous
+        /// back; when that fails too, the component is broken and the shell cannot go on.
         /// </summary>
         private bool ReplaceComponent(UpdateInfo update, string folder)
         {
             string previous = folder + _previousSuffix;
             if (Directory.Exists(folder))
             {
-                if (Directory.Exists(previous))
-                    FileHelper.DeleteDirectory(new DirectoryInfo(previous));
-                FileHelper.DirectoryCopy(folder, previous, true, true);
+                DeleteDirectoryIfPresent(folder + _removedSuffix);
+                DeleteDirectoryIfPresent(previous);
+                FileHelper.MoveFiles(folder, previous);
                 if (_history.History.TryGetValue(update.Id, out HistoryItem replaced))
                     _history.History[update.Id + _previousSuffix] = replaced;
                 else
@@ -288,7 +289,9 @@ namespace DRAVEVIO.Robotics.Tpu.Shell.Update
         public bool RevertToPrevUpdateShell() => Revert("TPU.UpdateShell", _s.UpdateShellFolderFull);
 
         /// <summary>
-        /// Puts the kept previous version back, folder and history; false when none is kept.
+        /// Puts the kept previous version back, folder and history; false when none is kept. The present
+        /// files may be running, so they are moved to a folder beside, which the next replace or
+        /// revert clears.
         /// </summary>
         private bool Revert(string id, string folder)
         {
@@ -298,7 +301,9 @@ namespace DRAVEVIO.Robotics.Tpu.Shell.Update
 
             try
             {
-                FileHelper.DirectoryCopy(previous, folder, true, true);
+                DeleteDirectoryIfPresent(folder + _removedSuffix);
+                FileHelper.MoveFiles(folder, folder + _removedSuffix);
+                FileHelper.MoveFiles(previous, folder);
                 FileHelper.DeleteDirectory(new DirectoryInfo(previous));
                 _history.History.Remove(id);
                 if (_history.History.Remove(id + _previousSuffix, out HistoryItem item))
@@ -311,6 +316,12 @@ namespace DRAVEVIO.Robotics.Tpu.Shell.Update
                 _logger.Error(e, $"Reverting {id} failed");
                 return false;
             }
+        }
+
+        private static void DeleteDirectoryIfPresent(string folder)
+        {
+            if (Directory.Exists(folder))
+                FileHelper.DeleteDirectory(new DirectoryInfo(folder));
         }
 
         /// <summary>

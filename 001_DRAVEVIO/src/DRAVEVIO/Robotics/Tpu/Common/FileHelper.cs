@@ -74,6 +74,20 @@ namespace DRAVEVIO.Robotics.Tpu.Common
         }
 
         /// <summary>
+        /// Moves every file of the folder into the other, keeping their relative paths. A running
+        /// program's files can be moved, though not written over or deleted.
+        /// </summary>
+        public static void MoveFiles(string sourceDirName, string destDirName)
+        {
+            foreach (string file in Directory.GetFiles(sourceDirName, "*", SearchOption.AllDirectories))
+            {
+                string destFile = Path.Combine(destDirName, Path.GetRelativePath(sourceDirName, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(destFile));
+                File.Move(file, destFile, true);
+            }
+        }
+
+        /// <summary>
         /// Deletes the folder with everything in it, read-only files included.
         /// </summary>
         public static void DeleteDirectory(DirectoryInfo directory)
