@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using DRAVEVIO.Robotics.Tpu.Logging.Abstractions;
 using DRAVEVIO.Robotics.Tpu.Logging.Core;
 using DRAVEVIO.Robotics.Tpu.Logging.SerilogSupport;
@@ -36,6 +37,27 @@ namespace DRAVEVIO.Robotics.Tpu.Tests
             Assert.EndsWith($"INF {typeof(LoggingTests).FullName}|first line ", lines[0]);
             Assert.StartsWith("1|", lines[1]);
             Assert.Contains("WRN |second line", lines[1]);
+        }
+
+        [Fact]
+        public void EventsLoggedFromSeveralThreadsAtOnceGetDistinctSequenceNumbers()
+        {
+            string app = "LogTest" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            var logger = new SerilogLogger(SerilogUtil.CreateLogConfiguration(app, AppContext.BaseDirectory, false));
+            try
+            {
+                Log.Logger = logger;
+                Parallel.For(0, 8000, new ParallelOptions { MaxDegreeOfParallelism = 4 }, i => Log.Information("line"));
+            }
+            finally
+            {
+                Log.Logger = new TraceLogger(LogLevel.None);
+                logger.Dispose();
+            }
+
+            string file = Directory.GetFiles(Path.Combine(TestEnvironment.Root, "Logs"), app + ".Dev_*.log").Single();
+            var numbers = File.ReadAllLines(file).Select(line => int.Parse(line.Split('|')[0])).OrderBy(n => n);
+            Assert.Equal(Enumerable.Range(0, 8000), numbers);
         }
 
         [Fact]

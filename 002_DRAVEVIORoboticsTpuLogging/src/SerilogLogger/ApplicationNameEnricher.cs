@@ -20,7 +20,7 @@ namespace DRAVEVIO.Robotics.Tpu.Logging.SerilogLogger
         public void Enrich(LogEvent logEvent, ILogEventPropertyFactory propertyFactory)
         {
             if (logEvent == null) throw new ArgumentNullException(nameof(logEvent));
-            if (propertyFactory == null) throw new ArgumentOutOfRangeException(nameof(propertyFactory));
+            if (propertyFactory == null) throw new ArgumentNullException(nameof(propertyFactory));
 
             var property = propertyFactory.CreateProperty(_applicationPropertyName, _applicationName);
             // AddPropertyIfAbsent keeps any Application property the event already carries, so

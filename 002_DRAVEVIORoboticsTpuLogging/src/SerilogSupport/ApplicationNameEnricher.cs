@@ -39,7 +39,7 @@ namespace DRAVEVIO.Robotics.Tpu.Logging.SerilogSupport
         public void Enrich(LogEvent logEvent, ILogEventPropertyFactory propertyFactory)
         {
             if (logEvent == null) throw new ArgumentNullException(nameof(logEvent));
-            if (propertyFactory == null) throw new ArgumentOutOfRangeException(nameof(propertyFactory));
+            if (propertyFactory == null) throw new ArgumentNullException(nameof(propertyFactory));
 
             // AddPropertyIfAbsent keeps an Application property already present on the event
             // instead of overwriting it.

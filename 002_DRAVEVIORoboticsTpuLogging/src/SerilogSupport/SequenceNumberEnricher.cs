@@ -10,6 +10,7 @@ namespace DRAVEVIO.Robotics.Tpu.Logging.SerilogSupport
     public class SequenceNumberEnricher : ILogEventEnricher
     {
         const string _sequenceNumberPropertyName = "Seq";
+        readonly object _sequenceLock = new object();
         uint _sequenceNumber = 0;
 
         /// <summary>
@@ -24,10 +25,16 @@ namespace DRAVEVIO.Robotics.Tpu.Logging.SerilogSupport
 
             // The number wraps from 9999 back to 0, so Seq stays within four digits; after 10000
             // events numbers repeat, and they identify events only within that window.
-            if (_sequenceNumber >= 10000u)
-                _sequenceNumber = 0;
+            // Loggers are shared between threads: the check and the increment are taken together.
+            uint sequenceNumber;
+            lock (_sequenceLock)
+            {
+                if (_sequenceNumber >= 10000u)
+                    _sequenceNumber = 0;
+                sequenceNumber = _sequenceNumber++;
+            }
 
-            LogEventProperty property = propertyFactory.CreateProperty(_sequenceNumberPropertyName, _sequenceNumber++);
+            LogEventProperty property = propertyFactory.CreateProperty(_sequenceNumberPropertyName, sequenceNumber);
             logEvent.AddPropertyIfAbsent(property);
         }
     }
