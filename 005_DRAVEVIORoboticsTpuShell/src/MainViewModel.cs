@@ -1279,12 +1279,14 @@ public class MainViewModel : ObservableObject, IDisposable
 	/// </summary>
 	private async Task HandleCorruptFlexPendantApp()
 	{
+		bool recoveryAborted = false;
 		try
 		{
 			if (UpdateShell.App.DataStore.Data.FpAppRecoveryCounter >= 3)
 			{
 				Log.Information("Handling corrupt FlexPendant application already attempted, aborting automatic recovery");
 				MessageBox.Show("FlexPendant application is corrupt and could not be automatically recovered. Please contact DRAVEVIO support.", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+				recoveryAborted = true;
 				return;
 			}
 			Log.Error("Handling corrupt FlexPendant application");
@@ -1315,7 +1317,8 @@ public class MainViewModel : ObservableObject, IDisposable
 		{
 			try
 			{
-				DeviceHelper.SetRestartDeviceEvent();
+				if (!recoveryAborted)
+					DeviceHelper.SetRestartDeviceEvent();
 			}
 			catch (Exception e2)
 			{
@@ -1861,6 +1864,7 @@ public class MainViewModel : ObservableObject, IDisposable
 			Log.Information("Checking for updates");
 			CheckingForUpdates = true;
 			AvailableUpdates = new ObservableCollection<UpdateInfo>();
+			NewUpdates = new ObservableCollection<UpdateInfo>();
 			CredentialType credentialStatus = CredentialType.None;
 			OSImageFilePresent = false;
 			// With the controller not Running, the check falls back to USB only. credentialStatus

@@ -324,7 +324,7 @@ namespace DRAVEVIO.Robotics.Tpu.Shell.UpdateShell
             base.OnExit(e);
 
             Log.Information($"Exiting UpdateShell application, ExitCode={e?.ApplicationExitCode}");
-            _serilogLogger.Dispose();
+            _serilogLogger?.Dispose();
         }
 
         /// <summary>

@@ -18,9 +18,11 @@ namespace DRAVEVIO.Robotics.Tpu.Shell.UpdateShell
 
             this.Unloaded += RwInstaller_Unloaded;
             // CoreWebView2 is null until initialization completes, so profile settings and
-            // download handlers can only be attached here.
+            // download handlers can only be attached here; after a failed one it stays null.
             webView.CoreWebView2InitializationCompleted += (sender, args) =>
             {
+                if (!args.IsSuccess)
+                    return;
                 webView.CoreWebView2.Profile.DefaultDownloadFolderPath = @"X:\";
                 webView.CoreWebView2.DownloadStarting += (e, o) =>
                 {
