@@ -70,6 +70,33 @@ namespace DRAVEVIO.Robotics.Tpu.Tests
             await Assert.ThrowsAsync<HttpRequestException>(() => RobStartup.GetControllerLanguage(throwOnError: true));
         }
 
+        /// <summary>
+        /// Subscribes again 1.5 s after a first subscription and counts what the new handler gets
+        /// in the next 4 s: one poll with one timer (at 3 s), two with the first timer still on.
+        /// </summary>
+        private static async Task<int> PollsAfterSubscribingAgain<T>(Action<EventHandler<T>, string> subscribe, Action<EventHandler<T>, string> unsubscribe, Action between)
+        {
+            EventHandler<T> first = (sender, value) => { };
+            int polls = 0;
+            EventHandler<T> counting = (sender, value) => Interlocked.Increment(ref polls);
+            subscribe(first, "test");
+            await Task.Delay(1500);
+            between();
+            subscribe(counting, "test");
+            await Task.Delay(4000);
+            unsubscribe(counting, "test");
+            unsubscribe(first, "test");
+            return polls;
+        }
+
+        [Fact]
+        public async Task SubscribingAgainKeepsOnePollingTimer()
+        {
+            RobStartup.IPAddress = "127.0.0.9";
+            Assert.Equal(1, await PollsAfterSubscribingAgain<RobStartupMode>(RobStartup.SubscribeOnStartupMode, RobStartup.UnsubscribeOnStartupMode, RobStartup.ResetSubcriptions));
+            Assert.Equal(1, await PollsAfterSubscribingAgain<RobStartupInfo>(RobStartup.SubscribeOnStartupInfo, RobStartup.UnsubscribeOnStartupInfo, () => { }));
+        }
+
         [Fact]
         public async Task RwsClientAcceptsOnlyTheControllersCredentials()
         {

@@ -161,12 +161,13 @@ namespace DRAVEVIO.Robotics.Tpu.Shell
         }
 
         /// <summary>
-        /// A missing file counts as deleted. _rootFolder is only set by a load, so calling this
-        /// before any Settings access throws from Path.Combine.
+        /// A missing file counts as deleted. _rootFolder is only set by a load, so one runs first
+        /// when Settings has not been read yet.
         /// </summary>
         public static bool DeleteSettingsFile()
         {
             var deleted = false;
+            if (_settings == null) LoadSettings();
             var settingsFileName = Path.Combine(_rootFolder, "settings.json");
             if (File.Exists(settingsFileName))
             {

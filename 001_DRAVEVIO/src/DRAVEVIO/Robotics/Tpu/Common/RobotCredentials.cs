@@ -190,7 +190,7 @@ namespace DRAVEVIO.Robotics.Tpu.Common
         /// <returns>New credentials as a local.</returns>
         public RobotCredentials Clone(bool asLocal)
         {
-            return new RobotCredentials(UserName, this._netCreds.Password, asLocal);
+            return new RobotCredentials(UserName, this._netCreds.Password, asLocal, this._application);
         }
 
         private static RobotCredentials _localCreds = new RobotCredentials("Default User", "robotics", true);

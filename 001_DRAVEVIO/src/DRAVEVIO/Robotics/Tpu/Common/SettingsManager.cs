@@ -154,7 +154,8 @@ namespace DRAVEVIO.Robotics.Tpu.Common
         public static bool DeleteSettingsFile()
         {
             // Deleting a file that is absent counts as success; only a failed delete returns
-            // false.
+            // false. The root folder is known once the settings are read.
+            if (_settings == null) LoadSettings();
             string fileName = Path.Combine(_rootFolder, "settings.json");
             if (File.Exists(fileName))
             {

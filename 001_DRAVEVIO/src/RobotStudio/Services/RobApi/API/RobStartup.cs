@@ -519,11 +519,12 @@ namespace RobotStudio.Services.RobApi.API
         }
 
         /// <summary>
-        /// Each call creates a new Timer. The old one is stopped on unsubscribe but never disposed,
-        /// and its Elapsed handler stays attached.
+        /// Each call creates a new Timer and disposes the one before it, which may still be
+        /// running after ResetSubcriptions.
         /// </summary>
         private static void SetTimer()
         {
+            Timer?.Dispose();
             // Create a timer with a three second interval.
             Timer = new Timer(pollingInterval);
             // Hook up the Elapsed event for the timer. 
@@ -685,10 +686,10 @@ namespace RobotStudio.Services.RobApi.API
             try
             {
                 // Removes every existing info subscriber before adding this one, so there is at
-                // most one StartupInfoChanged handler. This removal comes before the HasClients
-                // check, so when only info subscribers exist the timer gets recreated.
-                ResetStartupInfoChanged();
+                // most one StartupInfoChanged handler. HasClients is read before the removal, so
+                // a timer running for the removed subscriber goes on.
                 bool started = !HasClients;
+                ResetStartupInfoChanged();
                 StartupInfoChanged += callback;
 
                 if (started)
