@@ -22,7 +22,7 @@ namespace DRAVEVIO.Robotics.Tpu.Shell.Installer
         {
             using var logger = new SerilogLogger(SerilogUtil.CreateLogConfiguration("Installer", AppContext.BaseDirectory, DeviceHelper.IsRunOnTpu));
             Log.Logger = logger;
-            var messages = new PipeMessageService(SettingsManager.Settings.PipeName);
+            using var messages = new PipeMessageService(SettingsManager.Settings.PipeName);
             int exitCode = 1;
             try
             {

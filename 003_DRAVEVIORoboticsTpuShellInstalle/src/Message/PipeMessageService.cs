@@ -52,12 +52,15 @@ namespace DRAVEVIO.Robotics.Tpu.Shell.Installer.Message
         public async Task Start()
         {
             // Only a consumer that is still running blocks a restart. Once it has finished, a new
-            // pipe, writer and queue are created.
+            // pipe, writer and queue are created, and those of a start that failed to connect are
+            // released first.
             if (_dequeueMessagesTask?.IsCompleted == false)
             {
                 // Task already started, no need to restart;
                 return;
             }
+
+            Cleanup();
 
             // "." is the local machine. The client is write-only.
             _pipeClient = new NamedPipeClientStream(".", _pipeName, PipeDirection.Out);
@@ -92,10 +95,16 @@ namespace DRAVEVIO.Robotics.Tpu.Shell.Installer.Message
                         Log.Debug("Adding was completed!");
                         break;
                     }
+                    catch (IOException e)
+                    {
+                        // The shell has closed its end: the message is dropped, and so are the
+                        // ones after it, until the queue is completed.
+                        Log.Warning(e, $"Sending message {message} failed");
+                    }
                 }
                 // Waits until the shell has read everything written before the pipe is disposed.
                 // Elsewhere the pipe is a socket, which delivers what was written before it closes.
-                if (OperatingSystem.IsWindows()) _pipeClient.WaitForPipeDrain();
+                if (OperatingSystem.IsWindows() && _pipeClient.IsConnected) _pipeClient.WaitForPipeDrain();
                 Cleanup();
             });
         }
@@ -133,7 +142,9 @@ namespace DRAVEVIO.Robotics.Tpu.Shell.Installer.Message
         private void Cleanup()
         {
             _messageQueue?.Dispose();
-            _streamWriter?.Dispose();
+            // On a pipe that never connected or that the shell has closed, the writer's last flush
+            // throws; it closes the pipe all the same.
+            try { _streamWriter?.Dispose(); } catch (Exception e) when (e is IOException || e is InvalidOperationException) { }
             _pipeClient?.Dispose();
         }
 
