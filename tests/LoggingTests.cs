@@ -13,17 +13,18 @@ namespace DRAVEVIO.Robotics.Tpu.Tests
 {
     public class LoggingTests
     {
-        [Fact]
-        public void StaticLogWritesThroughSerilogLoggerIntoTheDevLogFile()
+        /// <summary>
+        /// Logs what write logs through the static Log into a new application's Dev log file, and
+        /// gives the file's lines.
+        /// </summary>
+        private static string[] LogIntoNewDevLogFile(Action write)
         {
             string app = "LogTest" + Guid.NewGuid().ToString("N").Substring(0, 6);
             var logger = new SerilogLogger(SerilogUtil.CreateLogConfiguration(app, AppContext.BaseDirectory, false));
             try
             {
                 Log.Logger = logger;
-                Log.ForContext<LoggingTests>().Information("first line");
-                Log.Warning("second line");
-                Assert.Throws<ArgumentNullException>(() => Log.Logger = null);
+                write();
             }
             finally
             {
@@ -32,7 +33,18 @@ namespace DRAVEVIO.Robotics.Tpu.Tests
             }
 
             string file = Directory.GetFiles(Path.Combine(TestEnvironment.Root, "Logs"), app + ".Dev_*.log").Single();
-            string[] lines = File.ReadAllLines(file);
+            return File.ReadAllLines(file);
+        }
+
+        [Fact]
+        public void StaticLogWritesThroughSerilogLoggerIntoTheDevLogFile()
+        {
+            string[] lines = LogIntoNewDevLogFile(() =>
+            {
+                Log.ForContext<LoggingTests>().Information("first line");
+                Log.Warning("second line");
+                Assert.Throws<ArgumentNullException>(() => Log.Logger = null);
+            });
             Assert.StartsWith("0|", lines[0]);
             Assert.EndsWith($"INF {typeof(LoggingTests).FullName}|first line ", lines[0]);
             Assert.StartsWith("1|", lines[1]);
@@ -42,21 +54,8 @@ namespace DRAVEVIO.Robotics.Tpu.Tests
         [Fact]
         public void EventsLoggedFromSeveralThreadsAtOnceGetDistinctSequenceNumbers()
         {
-            string app = "LogTest" + Guid.NewGuid().ToString("N").Substring(0, 6);
-            var logger = new SerilogLogger(SerilogUtil.CreateLogConfiguration(app, AppContext.BaseDirectory, false));
-            try
-            {
-                Log.Logger = logger;
-                Parallel.For(0, 8000, new ParallelOptions { MaxDegreeOfParallelism = 4 }, i => Log.Information("line"));
-            }
-            finally
-            {
-                Log.Logger = new TraceLogger(LogLevel.None);
-                logger.Dispose();
-            }
-
-            string file = Directory.GetFiles(Path.Combine(TestEnvironment.Root, "Logs"), app + ".Dev_*.log").Single();
-            var numbers = File.ReadAllLines(file).Select(line => int.Parse(line.Split('|')[0])).OrderBy(n => n);
+            string[] lines = LogIntoNewDevLogFile(() => Parallel.For(0, 8000, new ParallelOptions { MaxDegreeOfParallelism = 4 }, i => Log.Information("line")));
+            var numbers = lines.Select(line => int.Parse(line.Split('|')[0])).OrderBy(n => n);
             Assert.Equal(Enumerable.Range(0, 8000), numbers);
         }
 
