@@ -341,7 +341,9 @@ namespace DRAVEVIO.Robotics.Tpu.Shell.Update
                 startInfo.ArgumentList.Add(argument);
             using Process process = Process.Start(startInfo);
             using var exited = new CancellationTokenSource();
-            Task exit = process.WaitForExitAsync().ContinueWith(t => exited.Cancel(), TaskScheduler.Default);
+            // A connection the installer made before it exited may not have been accepted yet:
+            // it is given a second before the shell stops waiting.
+            Task exit = process.WaitForExitAsync().ContinueWith(t => exited.CancelAfter(1000), TaskScheduler.Default);
             try
             {
                 await pipe.WaitForConnectionAsync(exited.Token).ConfigureAwait(false);
