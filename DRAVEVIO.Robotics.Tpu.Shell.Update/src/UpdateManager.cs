@@ -27,7 +27,7 @@ namespace DRAVEVIO.Robotics.Tpu.Shell.Update
         private const string _fpAppId = "DRAVEVIORobotics.FlexPendant";
         private const string _previousSuffix = ".Previous";
         private const string _removedSuffix = ".Removed";
-        private readonly PlatformSettings _s = SettingsManager.Settings;
+        private readonly PlatformSettings _settings = SettingsManager.Settings;
         private readonly ILogger _logger;
         private UpdateHistory _history = new UpdateHistory();
 
@@ -42,12 +42,12 @@ namespace DRAVEVIO.Robotics.Tpu.Shell.Update
         /// </summary>
         public static IRobFileTransfer FileTransfer { get; set; }
 
-        private string HistoryFile => Path.Combine(_s.HistoryFolderFull, "UpdateHistory.json");
+        private string HistoryFile => Path.Combine(_settings.HistoryFolderFull, "UpdateHistory.json");
 
         public void Init()
         {
-            Directory.CreateDirectory(_s.LocalUpdateFolderFull);
-            Directory.CreateDirectory(_s.HistoryFolderFull);
+            Directory.CreateDirectory(_settings.LocalUpdateFolderFull);
+            Directory.CreateDirectory(_settings.HistoryFolderFull);
             if (File.Exists(HistoryFile))
                 _history = JsonSerializer.Deserialize<UpdateHistory>(File.ReadAllText(HistoryFile));
         }
@@ -75,15 +75,15 @@ namespace DRAVEVIO.Robotics.Tpu.Shell.Update
         public async Task<IList<UpdateInfo>> GetUpdates(bool controllerAccess, bool usbOnly)
         {
             var updates = new List<UpdateInfo>();
-            string usbFolder = _s.UsbUpdates ? FileHelper.GetUsbFolder(_s.UsbRootFolder) : null;
+            string usbFolder = _settings.UsbUpdates ? FileHelper.GetUsbFolder(_settings.UsbRootFolder) : null;
             if (usbFolder != null)
                 updates.AddRange(ReadUpdates(usbFolder, "USB", null));
 
-            if (!usbOnly && _s.ControllerUpdates && controllerAccess && FileTransfer != null)
+            if (!usbOnly && _settings.ControllerUpdates && controllerAccess && FileTransfer != null)
             {
-                foreach (string remotePath in _s.RemotePaths)
+                foreach (string remotePath in _settings.RemotePaths)
                 {
-                    string localFolder = Path.Combine(_s.LocalUpdateFolderFull, remotePath);
+                    string localFolder = Path.Combine(_settings.LocalUpdateFolderFull, remotePath);
                     try
                     {
                         if (Directory.Exists(localFolder))
@@ -152,12 +152,12 @@ namespace DRAVEVIO.Robotics.Tpu.Shell.Update
         /// <summary>
         /// Whether the USB stick's folder holds M10.AutoUpdate: install every update unasked.
         /// </summary>
-        public Task<bool> GetAutoUpdateActive() => Task.Run(() => FileHelper.IsFilePresentInFolder("M10.AutoUpdate", _s.UsbRootFolder));
+        public Task<bool> GetAutoUpdateActive() => Task.Run(() => FileHelper.IsFilePresentInFolder("M10.AutoUpdate", _settings.UsbRootFolder));
 
         /// <summary>
         /// Whether the USB stick's folder holds M10.IgnoreUpdates: install nothing.
         /// </summary>
-        public Task<bool> GetIgnoreUpdateActive() => Task.Run(() => FileHelper.IsFilePresentInFolder("M10.IgnoreUpdates", _s.UsbRootFolder));
+        public Task<bool> GetIgnoreUpdateActive() => Task.Run(() => FileHelper.IsFilePresentInFolder("M10.IgnoreUpdates", _settings.UsbRootFolder));
 
         /// <summary>
         /// Whether the SHA-256 of the installation file is the update's checksum (hex, any case);
@@ -227,9 +227,9 @@ namespace DRAVEVIO.Robotics.Tpu.Shell.Update
 
         private string ComponentFolder(UpdateType type) => type switch
         {
-            UpdateType.Installer => _s.InstallerFolderFull,
-            UpdateType.UpdateShell => _s.UpdateShellFolderFull,
-            UpdateType.WinShell => Path.GetDirectoryName(_s.WinShellPathFull),
+            UpdateType.Installer => _settings.InstallerFolderFull,
+            UpdateType.UpdateShell => _settings.UpdateShellFolderFull,
+            UpdateType.WinShell => Path.GetDirectoryName(_settings.WinShellPathFull),
             _ => null,
         };
 
@@ -284,9 +284,9 @@ namespace DRAVEVIO.Robotics.Tpu.Shell.Update
             return exitCode;
         }
 
-        public bool RevertToPrevInstaller() => Revert("TPU.Installer", _s.InstallerFolderFull);
+        public bool RevertToPrevInstaller() => Revert("TPU.Installer", _settings.InstallerFolderFull);
 
-        public bool RevertToPrevUpdateShell() => Revert("TPU.UpdateShell", _s.UpdateShellFolderFull);
+        public bool RevertToPrevUpdateShell() => Revert("TPU.UpdateShell", _settings.UpdateShellFolderFull);
 
         /// <summary>
         /// Puts the kept previous version back, folder and history; false when none is kept. The present
@@ -331,12 +331,12 @@ namespace DRAVEVIO.Robotics.Tpu.Shell.Update
         /// </summary>
         private async Task<int> RunInstaller(UpdateInfo update, uint percent, Func<UpdateProgress, Task> progress, params string[] arguments)
         {
-            string installer = Path.Combine(_s.InstallerFolderFull, _s.InstallerFileName);
+            string installer = Path.Combine(_settings.InstallerFolderFull, _settings.InstallerFileName);
             if (!File.Exists(installer))
                 throw new M10Exception($"The installer {installer} is missing", true);
 
-            using var pipe = new NamedPipeServerStream(_s.PipeName, PipeDirection.In, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
-            var startInfo = new ProcessStartInfo(installer) { UseShellExecute = false, WorkingDirectory = _s.InstallerFolderFull };
+            using var pipe = new NamedPipeServerStream(_settings.PipeName, PipeDirection.In, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+            var startInfo = new ProcessStartInfo(installer) { UseShellExecute = false, WorkingDirectory = _settings.InstallerFolderFull };
             foreach (string argument in arguments)
                 startInfo.ArgumentList.Add(argument);
             using Process process = Process.Start(startInfo);

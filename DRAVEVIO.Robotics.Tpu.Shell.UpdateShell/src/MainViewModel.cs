@@ -42,7 +42,7 @@ public class MainViewModel : ObservableObject, IDisposable
 
 	private static readonly object objlock = new object();
 
-	private readonly PlatformSettings _s;
+	private readonly PlatformSettings _settings;
 
 	private UpdateManager _updateManager;
 
@@ -718,7 +718,7 @@ public class MainViewModel : ObservableObject, IDisposable
 
 	public MainViewModel()
 	{
-		_s = SettingsManager.Settings;
+		_settings = SettingsManager.Settings;
 		IsTpu = DeviceHelper.IsRunOnTpu;
 		AvailableUpdates = new ObservableCollection<UpdateInfo>();
 		InstallationResult = new ObservableCollection<string>();
@@ -820,8 +820,8 @@ public class MainViewModel : ObservableObject, IDisposable
 				}
 				else
 				{
-					List<UpdateInfo> l = new List<UpdateInfo> { selectedUpdate };
-					await InstallUpdates(l).ConfigureAwait(continueOnCapturedContext: false);
+					List<UpdateInfo> updates = new List<UpdateInfo> { selectedUpdate };
+					await InstallUpdates(updates).ConfigureAwait(continueOnCapturedContext: false);
 				}
 			}
 		}, (object o) => SelectedUpdate != null);
@@ -878,7 +878,7 @@ public class MainViewModel : ObservableObject, IDisposable
 						_isUsingCustomCredentials = _defaultCredentialString != Username + ":" + networkCredential.Password;
 						// A new file transfer is built with the accepted credentials, so later
 						// update downloads use them.
-						IRobFileTransfer filetransfer = RobFileTransferFactory.CreateRwsFileTransfer(_s.RwsAddress, networkCredential, SynchronizationContext.Current);
+						IRobFileTransfer filetransfer = RobFileTransferFactory.CreateRwsFileTransfer(_settings.RwsAddress, networkCredential, SynchronizationContext.Current);
 						UpdateManager.FileTransfer = filetransfer;
 						await CheckAndInstallUpdates().ConfigureAwait(continueOnCapturedContext: false);
 						await StartFlexPendantApp().ConfigureAwait(continueOnCapturedContext: false);
@@ -892,9 +892,9 @@ public class MainViewModel : ObservableObject, IDisposable
 				}
 				}
 			}
-			catch (Exception e3)
+			catch (Exception e)
 			{
-				Log.Error(e3, "Error handling credentials");
+				Log.Error(e, "Error handling credentials");
 			}
 		});
 		SaveLogsCommand = new AsyncCommand<object>(async delegate(object parameter)
@@ -918,9 +918,9 @@ public class MainViewModel : ObservableObject, IDisposable
 					break;
 				}
 			}
-			catch (Exception e2)
+			catch (Exception e)
 			{
-				Log.Exception(e2, "Error restarting TPU");
+				Log.Exception(e, "Error restarting TPU");
 			}
 		});
 		OSImageInstallerStartCmd = new AsyncCommand<string>(async delegate(string parameterString)
@@ -1041,10 +1041,10 @@ public class MainViewModel : ObservableObject, IDisposable
 			// second produce the same zip path, and ZipFile.CreateFromDirectory throws if the file
 			// already exists.
 			string logFilesFolderName = $"DiagnosticsFiles_{DateTime.Now:yyyyMMddTHHmmss}";
-			string platformLogsPath = Path.Combine(_s.RootFolder, "Logs");
+			string platformLogsPath = Path.Combine(_settings.RootFolder, "Logs");
 			// The "Replaced" suffix is appended to the root folder name itself, which makes a
 			// sibling folder, not a subfolder of RootFolder.
-			string replacedPath = Path.Combine(_s.RootFolder + "Replaced", "Logs");
+			string replacedPath = Path.Combine(_settings.RootFolder + "Replaced", "Logs");
 			string tempPath = Path.Combine(Path.GetTempPath(), logFilesFolderName);
 			try
 			{
@@ -1054,10 +1054,10 @@ public class MainViewModel : ObservableObject, IDisposable
 					ShowSaveLogsDialog = true;
 					return;
 				}
-				string usbRootfolder = FileHelper.GetUsbFolder(_s.UsbRootFolder);
+				string usbRootfolder = FileHelper.GetUsbFolder(_settings.UsbRootFolder);
 				if (usbRootfolder == null)
 				{
-					usbRootfolder = Path.Combine(driveInfo.RootDirectory.FullName, _s.UsbRootFolder);
+					usbRootfolder = Path.Combine(driveInfo.RootDirectory.FullName, _settings.UsbRootFolder);
 				}
 				if (!Directory.Exists(usbRootfolder))
 				{
@@ -1110,10 +1110,10 @@ public class MainViewModel : ObservableObject, IDisposable
 			Log.Information("Controller in system mode, skipping start");
 			return;
 		}
-		if (_s.FpProcotolLaunchStrIsCustom)
+		if (_settings.FpProcotolLaunchStrIsCustom)
 		{
 			Log.Debug("Starting custom FlexPendant launcher application");
-			await StartProcess(new ProcessStartInfo(_s.FpProcotolLaunchStr)
+			await StartProcess(new ProcessStartInfo(_settings.FpProcotolLaunchStr)
 			{
 				UseShellExecute = true
 			}).ConfigureAwait(continueOnCapturedContext: false);
@@ -1181,9 +1181,9 @@ public class MainViewModel : ObservableObject, IDisposable
 				}
 			}
 		}
-		catch (Exception e3)
+		catch (Exception e)
 		{
-			Log.Exception(e3, "Error creating protocol activation string, using default flexpendant:");
+			Log.Exception(e, "Error creating protocol activation string, using default flexpendant:");
 			protocolString = "flexpendant:";
 		}
 		// This block only builds a log line. A copy of the query is logged with the credentials
@@ -1203,9 +1203,9 @@ public class MainViewModel : ObservableObject, IDisposable
 			}
 			Log.Information("Protocol string: flexpendant:" + queryString);
 		}
-		catch (Exception e2)
+		catch (Exception e)
 		{
-			Log.Exception(e2, "Failed logging protocol string");
+			Log.Exception(e, "Failed logging protocol string");
 		}
 		return protocolString;
 	}
@@ -1220,7 +1220,7 @@ public class MainViewModel : ObservableObject, IDisposable
 		try
 		{
 			Process process;
-			if (_s.FpProcotolLaunchStrIsCustom)
+			if (_settings.FpProcotolLaunchStrIsCustom)
 			{
 				string fileName = Path.GetFileNameWithoutExtension(startInfo.FileName);
 				Log.Debug("Checking if custom launch process " + fileName + " is already running");
@@ -1244,7 +1244,7 @@ public class MainViewModel : ObservableObject, IDisposable
 			if (process == null)
 			{
 				await Task.Delay(500).ConfigureAwait(continueOnCapturedContext: false);
-				string processName = Path.GetFileNameWithoutExtension(_s.FpProcessName);
+				string processName = Path.GetFileNameWithoutExtension(_settings.FpProcessName);
 				process = Process.GetProcessesByName(processName).FirstOrDefault();
 				if (process == null)
 				{
@@ -1320,9 +1320,9 @@ public class MainViewModel : ObservableObject, IDisposable
 				if (!recoveryAborted)
 					DeviceHelper.SetRestartDeviceEvent();
 			}
-			catch (Exception e2)
+			catch (Exception e)
 			{
-				Log.Error(e2, "Failed restarting TPU after installation");
+				Log.Error(e, "Failed restarting TPU after installation");
 			}
 		}
 	}
@@ -1335,29 +1335,29 @@ public class MainViewModel : ObservableObject, IDisposable
 	{
 		try
 		{
-			ProductionMode = FileHelper.IsFilePresentInFolder("M10.ProductionMode", _s.UsbRootFolder);
+			ProductionMode = FileHelper.IsFilePresentInFolder("M10.ProductionMode", _settings.UsbRootFolder);
 			if (ProductionMode)
 			{
 				Log.Information("Entering production mode");
-				ProductionModeVM pmvm = new ProductionModeVM();
-				ProductionModePage p = new ProductionModePage
+				ProductionModeVM productionModeVM = new ProductionModeVM();
+				ProductionModePage productionModePage = new ProductionModePage
 				{
-					DataContext = pmvm
+					DataContext = productionModeVM
 				};
-				ContentFrame.Navigate(p);
-				pmvm.Init();
+				ContentFrame.Navigate(productionModePage);
+				productionModeVM.Init();
 				return;
 			}
 			// This call can block the calling thread: a 3 s wait, then until the calibration tool
 			// exits.
 			InvokeJoystickCalibration();
-			if (_s.ControllerUpdates)
+			if (_settings.ControllerUpdates)
 			{
 				// The RWS client must be created before the UpdateManager so that _filetransfer is
 				// set. With controller updates disabled, the UpdateManager receives a null file
 				// transfer.
 				CreateRwsClient();
-				RobStartup.IPAddress = new Uri(_s.RwsAddress).Host;
+				RobStartup.IPAddress = new Uri(_settings.RwsAddress).Host;
 			}
 			_updateManager = new UpdateManager(_filetransfer, Log.Logger);
 			_updateManager.Init();
@@ -1391,7 +1391,7 @@ public class MainViewModel : ObservableObject, IDisposable
 	/// </summary>
 	public void StopFlexPendantProcessIfRunning()
 	{
-		Process process = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(_s.FpProcessName)).FirstOrDefault();
+		Process process = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(_settings.FpProcessName)).FirstOrDefault();
 		if (process != null)
 		{
 			Log.Debug("Stopping previously started FlexPendant process");
@@ -1419,19 +1419,19 @@ public class MainViewModel : ObservableObject, IDisposable
 	/// </summary>
 	private async void Process_Exited(object sender, EventArgs e)
 	{
-		if (_s.FpProcotolLaunchStrIsCustom || !(sender is Process process))
+		if (_settings.FpProcotolLaunchStrIsCustom || !(sender is Process process))
 		{
 			return;
 		}
 		// ExitCode must be read before Close, because Close releases the process handle the value
 		// comes from.
 		int exitcode = process.ExitCode;
-		Log.Debug($"Process {_s.FpProcessName} exited with exit code {exitcode}");
+		Log.Debug($"Process {_settings.FpProcessName} exited with exit code {exitcode}");
 		process.Close();
 		if (exitcode != 1)
 		{
-			Log.Debug("Restarting " + _s.FpProcessName + " due to invalid exit code");
-			await StartProcess(new ProcessStartInfo(_s.FpProcotolLaunchStr)
+			Log.Debug("Restarting " + _settings.FpProcessName + " due to invalid exit code");
+			await StartProcess(new ProcessStartInfo(_settings.FpProcotolLaunchStr)
 			{
 				UseShellExecute = true
 			}).ConfigureAwait(continueOnCapturedContext: false);
@@ -1477,10 +1477,10 @@ public class MainViewModel : ObservableObject, IDisposable
 					// finally on every path.
 					Application.Current.MainWindow.Hide();
 					Log.Information("Starting joystick calibration tool");
-					string path2 = Path.Combine(SettingsManager.Settings.RootFolder, "Apps", "JoystickCalibration", "JoystickCalibration.exe");
-					if (!File.Exists(path2))
+					string calibrationToolPath = Path.Combine(SettingsManager.Settings.RootFolder, "Apps", "JoystickCalibration", "JoystickCalibration.exe");
+					if (!File.Exists(calibrationToolPath))
 					{
-						Log.Error("Joystick calibration tool not found at " + path2);
+						Log.Error("Joystick calibration tool not found at " + calibrationToolPath);
 						return;
 					}
 					using Process process = new Process();
@@ -1488,7 +1488,7 @@ public class MainViewModel : ObservableObject, IDisposable
 					{
 						UseShellExecute = false,
 						CreateNoWindow = true,
-						FileName = path2
+						FileName = calibrationToolPath
 					};
 					process.Start();
 					process.WaitForInputIdle();
@@ -1532,7 +1532,6 @@ public class MainViewModel : ObservableObject, IDisposable
 	/// </summary>
 	private async Task<CredentialType> GetCredentialAccessStatus()
 	{
-		CredentialType credentialOK = CredentialType.None;
 		Log.Debug("Checking credentials");
 		if (await _rwsClient.GetHasAccess(null).ConfigureAwait(continueOnCapturedContext: true))
 		{
@@ -1547,7 +1546,7 @@ public class MainViewModel : ObservableObject, IDisposable
 			return CredentialType.Custom;
 		}
 		Log.Debug("Access denied with default and custom credentials");
-		return credentialOK;
+		return CredentialType.None;
 	}
 
 	/// <summary>
@@ -1759,10 +1758,10 @@ public class MainViewModel : ObservableObject, IDisposable
 		// Any fallback baseline state other than CheckIfShouldBeRunAfterUpdateIfAvailable is
 		// switched to CreateRequest, and WinShell is signalled to restart. This step is skipped
 		// when updates are ignored or a USB dialog is shown.
-		if (_s.FallbackBaselineState != FallbackBaselineState.CheckIfShouldBeRunAfterUpdateIfAvailable && DeviceHelper.IsRunOnTpu)
+		if (_settings.FallbackBaselineState != FallbackBaselineState.CheckIfShouldBeRunAfterUpdateIfAvailable && DeviceHelper.IsRunOnTpu)
 		{
-			Log.Information($"Fallback baseline state {_s.FallbackBaselineState}, requesting state CreateRequest");
-			_s.FallbackBaselineState = FallbackBaselineState.CreateRequest;
+			Log.Information($"Fallback baseline state {_settings.FallbackBaselineState}, requesting state CreateRequest");
+			_settings.FallbackBaselineState = FallbackBaselineState.CreateRequest;
 			DeviceHelper.SetRestartWinShellEvent();
 		}
 	}
@@ -1795,7 +1794,7 @@ public class MainViewModel : ObservableObject, IDisposable
 			{
 				controllerCulture = CultureHelper.GetCulture(language);
 			}
-			string applicationLanguage = _s.Language;
+			string applicationLanguage = _settings.Language;
 			Log.Debug($"Controller Language = {controllerCulture}, UpdateShell Language = {applicationLanguage}");
 			// The comparison ignores case, so "en-US" and "en-us" count as the same language and
 			// cause no restart.
@@ -1803,7 +1802,7 @@ public class MainViewModel : ObservableObject, IDisposable
 			{
 				Log.Information("Controller language " + controllerCulture.Name + " differs from language in UpdateShell " + applicationLanguage);
 				Log.Information("Saving " + controllerCulture.Name + " as language in UpdateShell settings");
-				_s.Language = controllerCulture.Name;
+				_settings.Language = controllerCulture.Name;
 				SettingsManager.SaveSettings();
 				ShutdownApplication();
 				return true;
@@ -1848,9 +1847,9 @@ public class MainViewModel : ObservableObject, IDisposable
 
 	private void CreateRwsClient()
 	{
-		_defaultCredentialString = _s.RwsUser + ":" + _s.RwsPassword;
-		_rwsClient = new RwsClient(new Uri(_s.RwsAddress), _defaultCredentialString);
-		_filetransfer = RobFileTransferFactory.CreateRwsFileTransfer(_s.RwsAddress, new NetworkCredential(_s.RwsUser, _s.RwsPassword), SynchronizationContext.Current);
+		_defaultCredentialString = _settings.RwsUser + ":" + _settings.RwsPassword;
+		_rwsClient = new RwsClient(new Uri(_settings.RwsAddress), _defaultCredentialString);
+		_filetransfer = RobFileTransferFactory.CreateRwsFileTransfer(_settings.RwsAddress, new NetworkCredential(_settings.RwsUser, _settings.RwsPassword), SynchronizationContext.Current);
 	}
 
 	/// <summary>
@@ -2135,7 +2134,7 @@ public class MainViewModel : ObservableObject, IDisposable
 		});
 		// The extra menu entry is added only for a custom launch string that does not end in the
 		// default shell executable.
-		if (_s.FpProcotolLaunchStr != "flexpendant:" && !_s.FpProcotolLaunchStr.EndsWith("DRAVEVIO.Robotics.Apps.Shell.exe", StringComparison.InvariantCultureIgnoreCase))
+		if (_settings.FpProcotolLaunchStr != "flexpendant:" && !_settings.FpProcotolLaunchStr.EndsWith("DRAVEVIO.Robotics.Apps.Shell.exe", StringComparison.InvariantCultureIgnoreCase))
 		{
 			flexPendantApp.CtxMenu.Items.Add(new MenuItem
 			{
