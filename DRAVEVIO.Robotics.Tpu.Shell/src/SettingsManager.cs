@@ -78,53 +78,29 @@ namespace DRAVEVIO.Robotics.Tpu.Shell
 
         private static PlatformSettings GetDefaultSettings()
         {
-            string rwsUser = "Default User";
-            string rwsPassword = "<RWS_PASSWORD>";
-            string fpProcotolLaunchStr = "flexpendant:";
-            string fpProcessName = "DRAVEVIO.Robotics.Apps.Shell.exe";
-            string rwsAddress = "https://192.168.125.1";
-            string localUpdateFolder = "Inbox";
-            string updateShellFolder = @"Apps\Tpu.UpdateShell";
-            string installerFolder = @"Apps\Tpu.Installer";
-            string winShellPath = @"Apps\Tpu.WinShell\DRAVEVIO.Robotics.Tpu.Shell.WinShell.exe";
-            string historyFolder = "History";
-            string updateShellFileName = "DRAVEVIO.Robotics.Tpu.Shell.UpdateShell.exe";
-            string installerFileName = "DRAVEVIO.Robotics.Tpu.Shell.Installer.exe";
-            string[] remotePaths = new[]
-            {
-                @"products/FlexPendant"
-            };
-            string pipeName = "UpdateShellInstallerPipe";
-            string installerUserAccountName = "FpInstaller";
-            bool controllerUpdates = true;
-            bool usbUpdates = true;
-            string usbRootFolder = "M10";
-            string language = "en-US";
-            bool enableBrowser = false;
-
             PlatformSettings settings = new PlatformSettings
             {
-                RwsUser = rwsUser,
+                RwsUser = "Default User",
                 RootFolder = _rootFolder,
-                RwsPassword = rwsPassword,
-                FpProcotolLaunchStr = fpProcotolLaunchStr,
-                FpProcessName = fpProcessName,
-                RwsAddress = rwsAddress,
-                LocalUpdateFolder = localUpdateFolder,
-                UpdateShellFolder = updateShellFolder,
-                InstallerFolder = installerFolder,
-                InstallerFileName = installerFileName,
-                WinShellPath = winShellPath,
-                HistoryFolder = historyFolder,
-                UpdateShellFileName = updateShellFileName,
-                RemotePaths = remotePaths,
-                PipeName = pipeName,
-                InstallerUserAccountName = installerUserAccountName,
-                ControllerUpdates = controllerUpdates,
-                UsbUpdates = usbUpdates,
-                UsbRootFolder = usbRootFolder,
-                Language = language,
-                EnableBrowser = enableBrowser,
+                RwsPassword = "<RWS_PASSWORD>",
+                FpProcotolLaunchStr = "flexpendant:",
+                FpProcessName = "DRAVEVIO.Robotics.Apps.Shell.exe",
+                RwsAddress = "https://192.168.125.1",
+                LocalUpdateFolder = "Inbox",
+                UpdateShellFolder = @"Apps\Tpu.UpdateShell",
+                InstallerFolder = @"Apps\Tpu.Installer",
+                InstallerFileName = "DRAVEVIO.Robotics.Tpu.Shell.Installer.exe",
+                WinShellPath = @"Apps\Tpu.WinShell\DRAVEVIO.Robotics.Tpu.Shell.WinShell.exe",
+                HistoryFolder = "History",
+                UpdateShellFileName = "DRAVEVIO.Robotics.Tpu.Shell.UpdateShell.exe",
+                RemotePaths = new[] { @"products/FlexPendant" },
+                PipeName = "UpdateShellInstallerPipe",
+                InstallerUserAccountName = "FpInstaller",
+                ControllerUpdates = true,
+                UsbUpdates = true,
+                UsbRootFolder = "M10",
+                Language = "en-US",
+                EnableBrowser = false,
             };
 
             return settings;

@@ -99,8 +99,7 @@ namespace DRAVEVIO.Robotics.Tpu.Shell
                     case FallbackBaselineState.ReplaceRequest:
                     case FallbackBaselineState.CreateRequest:
                     case FallbackBaselineState.ReconfigureRequired:
-                        string fbs = value.ToString();
-                        SettingsRegistryHelper.SetRegistryValue(SettingsRegistryHelper.StorageSection.Common, nameof(FallbackBaselineState), fbs);
+                        SettingsRegistryHelper.SetRegistryValue(SettingsRegistryHelper.StorageSection.Common, nameof(FallbackBaselineState), value.ToString());
                         // Flushed right after writing so the request state is committed to the
                         // registry without waiting for a lazy flush.
                         SettingsRegistryHelper.FlushRegistry();
