@@ -28,9 +28,9 @@ namespace DRAVEVIO.Robotics.Tpu.Logging.SerilogSupport
                 using var sourceStream = File.Create(fileName, 4096, FileOptions.WriteThrough);
                 sourceStream.Write(encodedText, 0, encodedText.Length);
             }
-            catch (Exception loex)
+            catch (Exception e)
             {
-                Core.Log.Error(loex, $"Error creating file {fileName}");
+                Core.Log.Error(e, $"Error creating file {fileName}");
                 throw;
             }
         }
